@@ -6,7 +6,7 @@ namespace BaseContent
     using System.Globalization;
     using System.Runtime.CompilerServices;
     using System.Threading;
-    using ContentProvider;
+    using ApplicationLogger;
     using Evritra.TVT.CustomerFeedback.Manager;
 
     //***************************************************************  
@@ -243,7 +243,6 @@ namespace BaseContent
                     }
                     _EulaValid = value;
                 }
-                value = true;
                 return value;
             }
         }
