@@ -11,10 +11,7 @@ namespace ApplicationLogger
     /// </summary>
     public class ApplicationLogger
     {
-        private static readonly RegistryKey[] m_hives = { Registry.ClassesRoot, Registry.CurrentUser,
-            Registry.LocalMachine, Registry.Users, Registry.CurrentConfig };
-
-        private readonly Boolean m_loggingEnabled = true;
+        private readonly Boolean m_loggingEnabled;
 
         private readonly String m_logFile;
 
@@ -27,20 +24,13 @@ namespace ApplicationLogger
         {
             m_logFile = Path.Combine(logDir, "Application.log");
 
-            int valueStart = loggingRegistryPath.LastIndexOf('\\');
+            // The last segment is the value name; the hive name is upper-cased because Mono's
+            // Registry.GetValue accepts no other spelling.
             int keyStart = loggingRegistryPath.IndexOf('\\');
-            String hiveName = loggingRegistryPath.Substring(0, keyStart);
-            foreach (RegistryKey hive in m_hives)
-            {
-                if (String.Equals(hive.Name, hiveName, StringComparison.OrdinalIgnoreCase))
-                {
-                    using (RegistryKey key = hive.OpenSubKey(loggingRegistryPath.Substring(keyStart + 1, valueStart - keyStart - 1)))
-                    {
-                        Object mode = (key == null) ? null : key.GetValue(loggingRegistryPath.Substring(valueStart + 1));
-                        m_loggingEnabled = !(mode is int && (int)mode == 0);
-                    }
-                }
-            }
+            int valueStart = loggingRegistryPath.LastIndexOf('\\');
+            Object mode = Registry.GetValue(loggingRegistryPath.Substring(0, keyStart).ToUpperInvariant()
+                + loggingRegistryPath.Substring(keyStart, valueStart - keyStart), loggingRegistryPath.Substring(valueStart + 1), null);
+            m_loggingEnabled = !(mode is int && (int)mode == 0);
             Logging.m_logger = this;
         }
 
