@@ -39,7 +39,12 @@ namespace ApplicationLogger
             if (m_loggingEnabled)
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(m_logFile));
-                File.AppendAllText(m_logFile, line + Environment.NewLine);
+                // Shared for reading and writing, so that a reader holding the log open does not
+                // make the append fail; Mono refuses it otherwise.
+                using (StreamWriter writer = new StreamWriter(new FileStream(m_logFile, FileMode.Append, FileAccess.Write, FileShare.ReadWrite)))
+                {
+                    writer.WriteLine(line);
+                }
             }
         }
     }

@@ -46,8 +46,13 @@ namespace Evritra.TVT.CustomerFeedback.Manager
             lock (m_fileLock)
             {
                 Directory.CreateDirectory(folder);
-                File.AppendAllText(Path.Combine(folder, consumerAssembly + ".xml"),
-                    request.ToString(SaveOptions.DisableFormatting) + Environment.NewLine);
+                // Shared for reading and writing, so that a reader holding the file open does not
+                // make the append fail and the event get lost; Mono refuses it otherwise.
+                using (StreamWriter writer = new StreamWriter(new FileStream(Path.Combine(folder, consumerAssembly + ".xml"),
+                    FileMode.Append, FileAccess.Write, FileShare.ReadWrite)))
+                {
+                    writer.WriteLine(request.ToString(SaveOptions.DisableFormatting));
+                }
             }
         }
 

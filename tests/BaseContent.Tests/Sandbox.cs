@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Linq;
 using System.Threading;
 using Microsoft.Win32;
 using Xunit;
@@ -102,9 +101,17 @@ namespace BaseContent.Tests
             return lines;
         }
 
+        /// <summary>
+        /// Reads file while send threads may append to it: both sides share reading and writing.
+        /// </summary>
         public static String[] ReadLines(String file)
         {
-            return File.Exists(file) ? File.ReadAllLines(file).Where(line => line.Length > 0).ToArray() : new String[0];
+            if (!File.Exists(file))
+                return new String[0];
+            using (StreamReader reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+            {
+                return reader.ReadToEnd().Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+            }
         }
     }
 }
