@@ -684,12 +684,12 @@ namespace BaseContent
 
             if (clinfo != null && !String.IsNullOrEmpty(clinfo.Name))
             {
-                // A name such as "en-US" (length 5) yields the region "US" from positions 3 and 4.
-                // A neutral name such as "de" (length 2) is returned whole, so eVar1 can hold a
-                // language code instead of a country.
-                if (clinfo.Name.Length > 4)
+                // A specific name such as "en-US", "fil-PH" or "sr-Latn-RS" yields its region
+                // ("US", "PH", "RS"). A neutral name such as "de" is returned whole, so eVar1 can
+                // hold a language code instead of a country.
+                if (!clinfo.IsNeutralCulture)
                 {
-                    returnValue = clinfo.Name.Substring(3, 2);
+                    returnValue = new RegionInfo(clinfo.Name).TwoLetterISORegionName;
                 }
                 else
                 {

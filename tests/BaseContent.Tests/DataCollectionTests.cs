@@ -30,6 +30,7 @@ namespace BaseContent.Tests
         {
             new[] { "de-DE", "0ABC", "DE", "Laptop" },
             new[] { "de", "7ABC", "de", "Desktop" },
+            new[] { "sr-Latn-RS", "0ABC", "RS", "Laptop" },
             new[] { "en-US", "X1", "US", "Laptop" },
             new[] { "en-US", null, "US", "Laptop" },
         };
