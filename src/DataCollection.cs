@@ -234,12 +234,12 @@ namespace BaseContent
                 {
                     // A non-DWORD value throws here as well, and the exception is handled by the
                     // caller's catch.
-                    object logToServer = Registry.GetValue(EvritraWelcomeKey, EulaValidValue, 0);
+                    object eulaValid = Registry.GetValue(EvritraWelcomeKey, EulaValidValue, 0);
 
-                    if (null != logToServer)
+                    if (null != eulaValid)
                     {
-                        int loggingValue = (int)logToServer;
-                        value = (loggingValue == DesktopValue);
+                        int eulaValidValue = (int)eulaValid;
+                        value = (eulaValidValue == DesktopValue);
                     }
                     _EulaValid = value;
                 }
